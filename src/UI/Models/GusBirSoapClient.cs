@@ -21,7 +21,7 @@ namespace enova365.TorbeLor.UI.Models
             // The service replies with MTOM encoding; another encoding would fail to read the
             // reply.
             binding.MessageEncoding = WSMessageEncoding.Mtom;
-            var url = @"https://wyszukiwarkaregon.stat.gov.pl/wsBIR/UslugaBIRzewnPubl.svc";
+            var url = Environment.GetEnvironmentVariable("GUS_BIR_URL") ?? @"https://wyszukiwarkaregon.stat.gov.pl/wsBIR/UslugaBIRzewnPubl.svc";
             var endpoint = new EndpointAddress(url);
             return new GusBir.UslugaBIRzewnPublClient(binding, endpoint);
         }

@@ -6,6 +6,8 @@ using System.Linq;
 using enova365.TorbeLor.UI.Models;
 using Soneta.Business.UI;
 
+[assembly: Worker(typeof(enova365.TorbeLor.UI.Workers.DokHandloweExportPdfDokumentowWorkers), typeof(DokHandlowe))]
+
 namespace enova365.TorbeLor.UI.Workers
 {
     public class DokHandloweExportPdfDokumentowWorkers : ContextBase

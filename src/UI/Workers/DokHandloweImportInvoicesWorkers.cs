@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+[assembly: Worker(typeof(enova365.TorbeLor.UI.Workers.DokHandloweImportInvoicesWorkers), typeof(DokHandlowe))]
+
 namespace enova365.TorbeLor.UI.Workers
 {
     public class DokHandloweImportInvoicesWorkers : ContextBase

@@ -15,7 +15,7 @@ public static class WorkersTools
     /// True only when the context holds a KategoriaHandlowa that is in the given array; false when
     /// the context has none.
     /// </summary>
-    public static bool IsCorrectView(Soneta.Business.Context cx, KategoriaHandlowa[] kategorieHandlowe)
+    public static bool IsCorrectView(Soneta.Business.Context cx, params KategoriaHandlowa[] kategorieHandlowe)
     {
         var isView = false;
         var agent = cx[typeof(KategoriaHandlowa), false];
