@@ -59,8 +59,8 @@ namespace Soneta.Business
     }
 
     /// <summary>
-    /// Rows added through a session stay in the database once the session is saved; disposing it
-    /// unsaved takes them out again.
+    /// Rows added through a session stay in the database once the session is saved or a transaction
+    /// of it is committed; disposing it before that takes them out again.
     /// </summary>
     public class Session : IServiceProvider, IDisposable
     {
@@ -81,7 +81,7 @@ namespace Soneta.Business
             added.Add(row);
         }
 
-        public ITransaction Logout(bool editMode) => new Transaction();
+        public ITransaction Logout(bool editMode) => new Transaction(this);
 
         public void Save() => added.Clear();
 
@@ -98,15 +98,11 @@ namespace Soneta.Business
             added.Clear();
         }
 
-        private sealed class Transaction : ITransaction
+        private sealed class Transaction(Session session) : ITransaction
         {
-            public void Commit()
-            {
-            }
+            public void Commit() => session.Save();
 
-            public void CommitUI()
-            {
-            }
+            public void CommitUI() => session.Save();
 
             public void Dispose()
             {

@@ -5,6 +5,7 @@ using Soneta.Business;
 using Soneta.Business.Licence;
 using Soneta.Handel;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace enova365.TorbeLor.Tests;
 
@@ -31,6 +32,8 @@ public class WorkersTests
         Assert.False(DokHandloweImportInvoicesWorkers.IsVisibleImportInvoices(list(KategoriaHandlowa.Zakup, new ConfigAccount(null) { Name = "Maraton" })));
         Assert.False(DokHandloweImportInvoicesWorkers.IsVisibleImportInvoices(list(KategoriaHandlowa.Sprzedaż, new ConfigAccount(null) { Name = "Maraton", IsActive = false })));
         Assert.Throws<LicenceException>(() => new DokHandloweImportInvoicesWorkers(sales));
+        Assert.Contains(typeof(WorkersTools).Assembly.GetCustomAttributes<WorkerAttribute>(),
+            w => w.Worker == typeof(DokHandloweImportInvoicesWorkers) && w.Data == typeof(DokHandlowe));
     }
 
     [Fact]
