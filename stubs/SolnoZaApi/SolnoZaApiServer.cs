@@ -37,7 +37,8 @@ public static class SolnoZaApiServer
         bool authorized(HttpRequest request)
         {
             var header = request.Headers.Authorization.ToString();
-            return header.StartsWith("Bearer ") && tokens.ContainsKey(header.Substring("Bearer ".Length));
+            return header.StartsWith("Bearer ") && tokens.TryGetValue(header.Substring("Bearer ".Length), out var issued)
+                && DateTime.UtcNow - issued < TimeSpan.FromSeconds(3600);
         }
 
         app.MapPost("/oauth/v2/token", (JsonObject body) =>

@@ -226,6 +226,10 @@ namespace Soneta.Business
 
         public IEnumerable<T> this[FieldCondition condition] => this.Where(condition.Match);
 
+        /// <summary>The rows that point at the given parent row, such as a document's positions.</summary>
+        public Key<T> this[Row parent] => new Key<T>(rows.Where(r => r.GetType().GetProperties()
+            .Any(p => p.PropertyType.IsInstanceOfType(parent) && p.GetValue(r) == parent)), key);
+
         public IEnumerator<T> GetEnumerator() => rows.OrderBy(key, StringComparer.Ordinal).GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

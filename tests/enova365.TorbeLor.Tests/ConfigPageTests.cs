@@ -70,6 +70,16 @@ public class ConfigPageTests
     }
 
     [Fact]
+    public void CommitWithTheAccountsViewNeverOpenedKeepsTheStoredAccounts()
+    {
+        var unopened = Context.Empty.Clone(session);
+
+        new _configTorbeLor(unopened).OnCommitting(unopened);
+
+        Assert.Equal(new[] { "Maraton" }, stored());
+    }
+
+    [Fact]
     public void AccountWithoutANameIsRefusedByItsOwnCommit()
     {
         var ex = Assert.Throws<Exception>(() => new ConfigAccount(session).OnCommitting(cx));

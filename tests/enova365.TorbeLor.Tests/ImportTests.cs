@@ -48,6 +48,14 @@ public class ImportTests(SolnoZaApiFixture api) : IClassFixture<SolnoZaApiFixtur
     public void ImportedAgainTheDocumentIsUpdatedInBuforAndSkippedOnceItLeftBufor()
     {
         var (login, account) = api.NewCompany(page => page.FakturaSymbolNip = "FVX");
+        var session = login.CreateSession(false, false);
+        var hm = HandelModule.GetInstance(session);
+        var inny = new DokumentHandlowy { Definicja = hm.DefDokHandlowych.WgSymbolu["FVN"] };
+        hm.DokHandlowe.AddRow(inny);
+        var obca = new PozycjaDokHandlowego(inny) { Towar = hm.Towary.Towary.WgKodu["KOSZULKA"], Ilosc = new Quantity(5, "szt") };
+        hm.PozycjeDokHan.AddRow(obca);
+        ((Row)obca).Features["SolnoZa pozycja"] = "7001";
+        session.Save();
         SyncDokHandlowe.ImportInvoices(account, true);
         new UI._config._configTorbeLor(Context.Empty.Clone(login.CreateSession(false, true))) { FakturaStan = StanDokumentuHandlowego.Zatwierdzony };
 
@@ -56,11 +64,26 @@ public class ImportTests(SolnoZaApiFixture api) : IClassFixture<SolnoZaApiFixtur
 
         Assert.Contains("Dodano: 0. Zaktualizowano: 1. Pominięto: 0.", updated.Text);
         Assert.Contains("Dodano: 0. Zaktualizowano: 0. Pominięto: 1.", skipped.Text);
-        var faktura = Assert.Single(documents(login));
+        var faktura = documents(login).Single(d => d != inny);
         Assert.Equal(3, faktura.Pozycje.Count());
+        Assert.Equal(5d, obca.Ilosc.Value);
         Assert.Single(faktura.Platnosci);
         Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, faktura.Stan);
         Assert.Contains("Nie można aktualizować zatwierdzonego dokumentu: 'FV/1/2024'.", Log.Lines);
+    }
+
+    [Fact]
+    public void AStoredTokenTheServiceNoLongerAcceptsIsRenewed()
+    {
+        var (login, account) = api.NewCompany();
+        var session = login.CreateSession(false, true);
+        var stored = JsonTools.GetConfigAccountsFromEnovaJson(session);
+        stored[0].ApiToken = "wygasly-token";
+        JsonTools.SaveConfigAccountsJsonToEnova(session, stored);
+
+        var box = SyncDokHandlowe.ImportInvoices(account, true);
+
+        Assert.Contains("Pobrano: 4.", box.Text);
     }
 
     [Fact]

@@ -19,7 +19,7 @@ public class ApiRequestSender
     private static string makeRequest(ConfigAccount configAccount, string url, ApiRequestSenderMethodType methodType, object body = null, bool isLoginRequest = false)
     {
         // Tworzenie obiektu HttpClient do komunikacji z API
-        var client = new HttpClient();
+        using var client = new HttpClient();
 
         // Konfiguracja HttpClient
         System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls11
@@ -44,6 +44,15 @@ public class ApiRequestSender
 
         // Wykonujemy odpowiednie zapytanie w zależności od metody zapytania
         var response = getResponse(client, uri, methodType, content);
+        // A stored token that has expired or was revoked is refused; a new one is fetched and the
+        // request is sent once more.
+        if (!isLoginRequest && response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+        {
+            configAccount.ApiToken = ApiRequestSender.GetAccessToken(configAccount);
+            client.DefaultRequestHeaders.Remove("Authorization");
+            client.DefaultRequestHeaders.Add("Authorization", "Bearer " + configAccount.ApiToken);
+            response = getResponse(client, uri, methodType, content);
+        }
 
         // Odbieramy odpowiedź
         return response.Content.ReadAsStringAsync().Result;

@@ -18,9 +18,10 @@ namespace enova365.TorbeLor.UI.Models
 
         public static BodyInvoiceExportPdf GetByDokument(ConfigEnova config, DokumentHandlowy dokument)
         {
-            // The temporary PDF file is left on disk after it is read.
+            // The temporary PDF file is deleted once it is read.
             var filePath = GenerateDokumentPdf(config, dokument);
             var fileBytes = File.ReadAllBytes(filePath);
+            File.Delete(filePath);
             var fileBase64 = Convert.ToBase64String(fileBytes);
             var body = new BodyInvoiceExportPdf
             {

@@ -14,7 +14,7 @@ namespace enova365.TorbeLor.UI.Workers
     {
         /// <summary>
         /// Static and shared. It is filled by IsVisibleImportInvoices, so the constructor's licence
-        /// check and the action both use the list from the last visibility call.
+        /// check uses the list from the last visibility call.
         /// </summary>
         private static List<ConfigAccount> configAccounts { get; set; }
 
@@ -35,6 +35,8 @@ namespace enova365.TorbeLor.UI.Workers
         {
             try
             {
+                // The action takes the accounts cached in its own context.
+                var configAccounts = WorkersTools.AddConfigAccountsToCx(Context);
                 // "Wszystkie" imports for every configured account in turn. Each account's result
                 // text goes on its own line in one message box.
                 if (@params.AccountName == "Wszystkie")

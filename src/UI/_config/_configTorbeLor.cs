@@ -48,10 +48,11 @@ namespace enova365.TorbeLor.UI._config
                 validateModel();
             }
 
-            // If the page context holds no account list, this returns null and the licence check
-            // is skipped.
+            // If the page context holds no account list, this returns null, the licence check
+            // is skipped and the stored accounts are kept.
             _licence.LicenceChecker.Check(Context, ConfigAccountsSectionCx(Context));
-            JsonTools.SaveConfigAccountsJsonToEnova(Session, ConfigAccountsSectionCx(Context));
+            if (ConfigAccountsSectionCx(Context) != null)
+                JsonTools.SaveConfigAccountsJsonToEnova(Session, ConfigAccountsSectionCx(Context));
 
             return null;
         }
@@ -64,7 +65,7 @@ namespace enova365.TorbeLor.UI._config
             // Names are compared with default string equality, which is case-sensitive. Only the
             // first duplicate found is reported.
             string firstDuplicateName = configAccounts
-                .GroupBy(ca => ca.Name)
+                ?.GroupBy(ca => ca.Name)
                 .Where(g => g.Count() > 1)
                 .Select(g => g.Key)
                 .FirstOrDefault();
