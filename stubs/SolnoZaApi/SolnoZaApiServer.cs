@@ -30,6 +30,7 @@ public static class SolnoZaApiServer
         var invoices = data["invoices"].AsArray();
         var pdfFolder = Directory.CreateDirectory(args[2]).FullName;
         var tokens = new ConcurrentDictionary<string, DateTime>();
+        const int expiresIn = 3600;
 
         IResult error(int status, string error, string description) =>
             Results.Json(new JsonObject { ["error"] = error, ["error_description"] = description }, statusCode: status);
@@ -38,7 +39,7 @@ public static class SolnoZaApiServer
         {
             var header = request.Headers.Authorization.ToString();
             return header.StartsWith("Bearer ") && tokens.TryGetValue(header.Substring("Bearer ".Length), out var issued)
-                && DateTime.UtcNow - issued < TimeSpan.FromSeconds(3600);
+                && DateTime.UtcNow - issued < TimeSpan.FromSeconds(expiresIn);
         }
 
         app.MapPost("/oauth/v2/token", (JsonObject body) =>
@@ -50,7 +51,7 @@ public static class SolnoZaApiServer
                 return error(400, "invalid_grant", "Invalid username, password or client.");
             var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant();
             tokens[token] = DateTime.UtcNow;
-            return Results.Json(new JsonObject { ["access_token"] = token, ["expires_in"] = 3600, ["token_type"] = "bearer" });
+            return Results.Json(new JsonObject { ["access_token"] = token, ["expires_in"] = expiresIn, ["token_type"] = "bearer" });
         });
 
         app.MapGet("/runs/4/invoices", (HttpRequest request, string status) =>

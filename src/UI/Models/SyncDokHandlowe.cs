@@ -228,8 +228,8 @@ namespace enova365.TorbeLor.UI.Models
             {
                 var condition = new FieldCondition.Equal("Features." + config.FeatureInvoiceOrderPositionId, position.id);
                 // Product lines are matched to this document's existing positions by the
-                // order-position id feature. A product with no match is added as a new position, and existing
-                // positions with no matching product stay as they are.
+                // order-position id feature. A product with no match is added as a new position,
+                // and existing positions with no matching product stay as they are.
                 var pozycja = isUpdateDokument ? hm.PozycjeDokHan.WgDokument[faktura][condition].FirstOrDefault() : null;
                 // Lookup by product name takes the first goods item with that name; if none
                 // exists, the placeholder goods code from config is used.
