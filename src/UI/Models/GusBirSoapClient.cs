@@ -15,7 +15,7 @@ namespace enova365.TorbeLor.UI.Models
             var binding = new WSHttpBinding();
             binding.Name = "GusBirBinding";
             // Sets the largest allowed size, so large replies are not rejected.
-            binding.MaxReceivedMessageSize = 2147483647;
+            binding.MaxReceivedMessageSize = int.MaxValue;
             binding.Security.Mode = SecurityMode.Transport;
             binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.None;
             // The service replies with MTOM encoding; another encoding would fail to read the
