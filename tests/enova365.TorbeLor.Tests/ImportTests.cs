@@ -54,7 +54,7 @@ public class ImportTests(SolnoZaApiFixture api) : IClassFixture<SolnoZaApiFixtur
         hm.DokHandlowe.AddRow(inny);
         var obca = new PozycjaDokHandlowego(inny) { Towar = hm.Towary.Towary.WgKodu["KOSZULKA"], Ilosc = new Quantity(5, "szt") };
         hm.PozycjeDokHan.AddRow(obca);
-        ((Row)obca).Features["SolnoZa pozycja"] = "7001";
+        obca.Features["SolnoZa pozycja"] = "7001";
         session.Save();
         SyncDokHandlowe.ImportInvoices(account, true);
         new UI._config._configTorbeLor(Context.Empty.Clone(login.CreateSession(false, true))) { FakturaStan = StanDokumentuHandlowego.Zatwierdzony };

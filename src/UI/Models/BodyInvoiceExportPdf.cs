@@ -72,7 +72,7 @@ namespace enova365.TorbeLor.UI.Models
             {
                 result.TemplateFileSource = AspxSource.File;
                 result.TemplateFileName = config.PdfPath;
-                var parametryWyd = new Soneta.Handel.ParametryWydrukuDokumentu(context)
+                var parametryWyd = new ParametryWydrukuDokumentu(context)
                 {
                     Oryginał = config.PdfParamOryginal,
                     Duplikat = config.PdfParamDuplikat,

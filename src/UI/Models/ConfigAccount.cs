@@ -45,11 +45,11 @@ namespace enova365.TorbeLor.UI.Models
             Session = session;
         }
 
-        public object OnCommitted(Soneta.Business.Context cx) => null;
+        public object OnCommitted(Context cx) => null;
         /// <summary>
         /// Runs on commit and blocks saving when validation fails.
         /// </summary>
-        public object OnCommitting(Soneta.Business.Context cx)
+        public object OnCommitting(Context cx)
         {
             validateModel();
 

@@ -63,7 +63,7 @@ namespace enova365.TorbeLor.UI.Models
             {
                 try
                 {
-                    TraceInfo.SetProgressBar(new Percent(((decimal)index / (decimal)invoices.Count)));
+                    TraceInfo.SetProgressBar(new Percent((decimal)index / invoices.Count));
                     TraceInfo.WriteProgress($"Importowanie dokumentu - '{invoice.id}' ({index}/{invoices.Count})...");
 
                     if (string.IsNullOrEmpty(invoice.id))
@@ -179,10 +179,10 @@ namespace enova365.TorbeLor.UI.Models
                 dokument.Odbiorca = kontrahent;
             }
 
-            ((Row)dokument).Features[config.FeatureAccountGuid] = configAccount.Guid;
-            ((Row)dokument).Features[config.FeatureInvoiceId] = invoice.id;
-            ((Row)dokument).Features[config.FeatureInvoiceOrderId] = invoice.order.id;
-            ((Row)dokument).Features[config.FeatureInvoiceRunUserId] = invoice.runUser.id;
+            dokument.Features[config.FeatureAccountGuid] = configAccount.Guid;
+            dokument.Features[config.FeatureInvoiceId] = invoice.id;
+            dokument.Features[config.FeatureInvoiceOrderId] = invoice.order.id;
+            dokument.Features[config.FeatureInvoiceRunUserId] = invoice.runUser.id;
 
             dokument.Data = invoice.order.dateCreateD;
             dokument.DataOperacji = invoice.order.dateCreateD;
@@ -310,7 +310,7 @@ namespace enova365.TorbeLor.UI.Models
 
             if (position != null)
             {
-                ((Row)pozycja).Features[config.FeatureInvoiceOrderPositionId] = position.id;
+                pozycja.Features[config.FeatureInvoiceOrderPositionId] = position.id;
 
                 // For the placeholder goods the full name keeps the external product name and id,
                 // so the real product stays identifiable on the document.
@@ -374,7 +374,7 @@ namespace enova365.TorbeLor.UI.Models
             catch (Exception ex)
             {
                 isGusError = true;
-                ((Row)dokument).Features[config.FeatureInvoiceGusError] = Tools.GetExceptionErrorsStr(ex);
+                dokument.Features[config.FeatureInvoiceGusError] = Tools.GetExceptionErrorsStr(ex);
             }
 
             if (!string.IsNullOrEmpty(invoice.runUser.country))
@@ -477,14 +477,14 @@ namespace enova365.TorbeLor.UI.Models
             {
                 try
                 {
-                    TraceInfo.SetProgressBar(new Percent(((decimal)i / (decimal)dokumenty.Count)));
+                    TraceInfo.SetProgressBar(new Percent((decimal)i / dokumenty.Count));
                     TraceInfo.WriteProgress($"Eksportowanie PDF faktury - '{dokument}' ({i}/{dokumenty.Count})...");
                     // Weryfikacja konta dokumentu
                     var configAccount = getDokumentAccountGuid(dokument, config, configAccounts);
                     // Dane exportu
                     var bodyExportPdf = BodyInvoiceExportPdf.GetByDokument(config, dokument);
                     // Id Solnoza dokumentu
-                    var solnozaInvoiceId = ((Row)dokument).Features.GetString(config.FeatureInvoiceId);
+                    var solnozaInvoiceId = dokument.Features.GetString(config.FeatureInvoiceId);
                     // Pobranie PDF
                     var filePdfName = ApiRequestSender.InvoiceExportPdf(configAccount, solnozaInvoiceId, bodyExportPdf);
 
@@ -497,7 +497,7 @@ namespace enova365.TorbeLor.UI.Models
 
                         using (var transaction = session.Logout(true))
                         {
-                            ((Row)dokumentSession).Features[config.FeatureInvoiceIsExported] = true;
+                            dokumentSession.Features[config.FeatureInvoiceIsExported] = true;
                             transaction.Commit();
                         }
                         session.Save();
@@ -518,7 +518,7 @@ namespace enova365.TorbeLor.UI.Models
 
         private static ConfigAccount getDokumentAccountGuid(DokumentHandlowy dokument, ConfigEnova config, List<ConfigAccount> configAccountsJson)
         {
-            var dokumentAccountGuid = ((Row)dokument).Features.GetString(config.FeatureAccountGuid);
+            var dokumentAccountGuid = dokument.Features.GetString(config.FeatureAccountGuid);
 
             if (string.IsNullOrEmpty(dokumentAccountGuid))
                 throw new ExceptionWithoutStack($"Dokument '{dokument}' nie ma przypisanego GUIDa konta SolnoZa na cesze '{config.FeatureAccountGuid}'. Pominięto.");

@@ -41,7 +41,7 @@ namespace enova365.TorbeLor.UI.Workers
             return new MessageBoxInformation
             {
                 Text = "Czy na pewno chcesz wyeksportować PDF zaznaczonych faktur do systemu SolnoZa?",
-                YesHandler = () => { return Models.SyncDokHandlowe.ExportPdfDokumentow(Dokumenty); }
+                YesHandler = () => { return SyncDokHandlowe.ExportPdfDokumentow(Dokumenty); }
             };
             }
             catch (Exception ex)
@@ -51,7 +51,7 @@ namespace enova365.TorbeLor.UI.Workers
             }
         }
 
-        public static bool IsVisibleExportPdfDokumentow(Soneta.Business.Context cx) 
+        public static bool IsVisibleExportPdfDokumentow(Context cx) 
         {
             // Besides deciding visibility, this loads the accounts into the context and the static
             // field used by the action.

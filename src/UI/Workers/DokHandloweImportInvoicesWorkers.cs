@@ -63,7 +63,7 @@ namespace enova365.TorbeLor.UI.Workers
             }
         }
 
-        public static bool IsVisibleImportInvoices(Soneta.Business.Context cx) 
+        public static bool IsVisibleImportInvoices(Context cx) 
         {
             // Loads the accounts into the context and the static field. The action is shown only
             // in a sales view with at least one account configured.
