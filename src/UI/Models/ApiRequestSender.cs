@@ -129,10 +129,8 @@ public class ApiRequestSender
         checkApiError(result);
 
         // Sorted by creation date so invoices are processed oldest first.
-        var faktury = JsonConvert.DeserializeObject<List<ResponseInvoice>>(result)
+        return JsonConvert.DeserializeObject<List<ResponseInvoice>>(result)
             .OrderBy(i => i.dateCreate).ToList();
-
-        return faktury;
     }
 
     public static string InvoiceExportPdf(ConfigAccount configAccount, string invoiceId, BodyInvoiceExportPdf body)

@@ -22,12 +22,10 @@ namespace enova365.TorbeLor.UI.Models
             var filePath = GenerateDokumentPdf(config, dokument);
             var fileBytes = File.ReadAllBytes(filePath);
             File.Delete(filePath);
-            var fileBase64 = Convert.ToBase64String(fileBytes);
-            var body = new BodyInvoiceExportPdf
+            return new BodyInvoiceExportPdf
             {
-                file = fileBase64
+                file = Convert.ToBase64String(fileBytes)
             };
-            return body;
         }
 
         public static string GenerateDokumentPdf(ConfigEnova config, DokumentHandlowy dokument)

@@ -193,9 +193,8 @@ namespace enova365.TorbeLor.UI.Models
                 return configAccount;
             // This session is never disposed and stays referenced by the returned account.
             var session = configAccount.Session.Login.CreateSession(true, false);
-            var refreshedObj = JsonTools.GetConfigAccountsFromEnovaJson(session)
+            return JsonTools.GetConfigAccountsFromEnovaJson(session)
                 .Where(ca => ca.IsActive && ca.Name == configAccount.Name).FirstOrDefault();
-            return refreshedObj;
         }
 
         public override string ToString()

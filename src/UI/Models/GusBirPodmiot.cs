@@ -39,7 +39,7 @@ namespace enova365.TorbeLor.UI.Models
                 // The NIP is included so the message names which lookup failed.
                 throw new ExceptionWithoutStack($"Wystąpił błąd podczas pobierania kontrahenta z GUS BIR o NIPie '{nip}': Kod '{errorCode}', '{errorMessagePl}'");
             }
-            var podmiot = new GusBirPodmiot
+            return new GusBirPodmiot
             {
                 Regon = Tools.GetNodeText(dane, "Regon"),
                 Nip = nip,
@@ -58,7 +58,6 @@ namespace enova365.TorbeLor.UI.Models
                 DataZakonczeniaDzialalnosci = Tools.GetNodeText(dane, "DataZakonczeniaDzialalnosci"),
                 MiejscowoscPoczty = Tools.GetNodeText(dane, "MiejscowoscPoczty")
             };
-            return podmiot;
         }
     }
 }

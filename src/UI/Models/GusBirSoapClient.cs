@@ -69,10 +69,7 @@ namespace enova365.TorbeLor.UI.Models
                 xml = response.DaneSzukajPodmiotyResult;
             }
 
-            var xmlDoc = getXmlDocument(xml);
-            var podmiot = GusBirPodmiot.GetByXmlDocument(xmlDoc);
-
-            return podmiot;
+            return GusBirPodmiot.GetByXmlDocument(getXmlDocument(xml));
         }
     }
 }

@@ -39,8 +39,7 @@ public class Params : ContextBase
         else
         {
             var list = new List<string>() { "Wszystkie" };
-            var cList = configAccounts.Select(ca => ca.Name).ToList();
-            list.AddRange(cList);
+            list.AddRange(configAccounts.Select(ca => ca.Name));
             return list.ToArray();
         }
 

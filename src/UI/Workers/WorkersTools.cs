@@ -46,7 +46,6 @@ public static class WorkersTools
 
         // Read back from the context rather than returning the local list, so both branches return
         // the same instance.
-        var accountsSessionSet = (List<ConfigAccount>)cx[typeof(List<ConfigAccount>), false];
-        return accountsSessionSet;
+        return (List<ConfigAccount>)cx[typeof(List<ConfigAccount>), false];
     }
 }
