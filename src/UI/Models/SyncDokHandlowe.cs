@@ -151,14 +151,13 @@ namespace enova365.TorbeLor.UI.Models
             return dokument ?? new DokumentHandlowy();
         }
 
-        private static void setFakturaBaseData(ConfigAccount configAccount, ConfigEnova config, DokumentHandlowy dokument, ResponseInvoice invoice, HandelModule hm, bool isRowAdded)
+        private static void setFakturaBaseData(ConfigAccount configAccount, ConfigEnova config, DokumentHandlowy dokument, ResponseInvoice invoice, HandelModule hm, bool isUpdate)
         {
             var crmModule = CRMModule.GetInstance(hm.Session);
 
-            // The parameter receives isUpdate, so this block runs only for a new document.
-            // Definition, warehouse and customer are fixed at creation, and an update never
-            // changes them.
-            if (!isRowAdded)
+            // This block runs only for a new document. Definition, warehouse and customer are
+            // fixed at creation, and an update never changes them.
+            if (!isUpdate)
             {
                 hm.DokHandlowe.AddRow(dokument);
 
@@ -471,7 +470,7 @@ namespace enova365.TorbeLor.UI.Models
                 return;
 
             // Only active accounts are considered, so a document from an inactive account fails in
-            // getDokumentAccountGuid and is counted as an error.
+            // getDokumentConfigAccount and is counted as an error.
             var configAccounts = JsonTools.GetConfigAccountsFromEnovaJson(dokumenty.FirstOrDefault().Session).Where(ca => ca.IsActive).ToList();
             foreach (var dokument in dokumenty)
             {
@@ -480,13 +479,13 @@ namespace enova365.TorbeLor.UI.Models
                     TraceInfo.SetProgressBar(new Percent((decimal)i / dokumenty.Count));
                     TraceInfo.WriteProgress($"Eksportowanie PDF faktury - '{dokument}' ({i}/{dokumenty.Count})...");
                     // Weryfikacja konta dokumentu
-                    var configAccount = getDokumentAccountGuid(dokument, config, configAccounts);
+                    var configAccount = getDokumentConfigAccount(dokument, config, configAccounts);
                     // Dane exportu
                     var bodyExportPdf = BodyInvoiceExportPdf.GetByDokument(config, dokument);
                     // Id Solnoza dokumentu
                     var solnozaInvoiceId = dokument.Features.GetString(config.FeatureInvoiceId);
-                    // Pobranie PDF
-                    var filePdfName = ApiRequestSender.InvoiceExportPdf(configAccount, solnozaInvoiceId, bodyExportPdf);
+                    // Wysłanie PDF
+                    ApiRequestSender.InvoiceExportPdf(configAccount, solnozaInvoiceId, bodyExportPdf);
 
                     // The exported flag is set in a separate session after the PDF call returns,
                     // so a failed request leaves the document eligible for a later export.
@@ -516,7 +515,7 @@ namespace enova365.TorbeLor.UI.Models
             }
         }
 
-        private static ConfigAccount getDokumentAccountGuid(DokumentHandlowy dokument, ConfigEnova config, List<ConfigAccount> configAccountsJson)
+        private static ConfigAccount getDokumentConfigAccount(DokumentHandlowy dokument, ConfigEnova config, List<ConfigAccount> configAccountsJson)
         {
             var dokumentAccountGuid = dokument.Features.GetString(config.FeatureAccountGuid);
 

@@ -54,7 +54,7 @@ namespace enova365.TorbeLor.UI.Workers
         public static bool IsVisibleExportPdfDokumentow(Context cx) 
         {
             // Besides deciding visibility, this loads the accounts into the context and the static
-            // field used by the action.
+            // field read by the constructor.
             configAccounts = WorkersTools.AddConfigAccountsToCx(cx);
 
             return WorkersTools.IsCorrectView(cx, KategoriaHandlowa.Sprzedaż)

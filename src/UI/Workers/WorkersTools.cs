@@ -18,10 +18,10 @@ public static class WorkersTools
     public static bool IsCorrectView(Soneta.Business.Context cx, params KategoriaHandlowa[] kategorieHandlowe)
     {
         var isView = false;
-        var agent = cx[typeof(KategoriaHandlowa), false];
-        if (agent != null)
+        var kategoriaCx = cx[typeof(KategoriaHandlowa), false];
+        if (kategoriaCx != null)
         {
-            var kategoria = (KategoriaHandlowa)agent;
+            var kategoria = (KategoriaHandlowa)kategoriaCx;
             isView = kategorieHandlowe.Contains(kategoria);
         }
         return isView;
